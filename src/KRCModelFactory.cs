@@ -1,0 +1,23 @@
+using BelneVel.KRCModel.Robot;
+using BelneVel.KRCModel.Commands.Generated;
+using BelneVel.KRCModel.KPS;
+using System.ComponentModel;
+
+namespace BelneVel.HMI
+{
+    sealed class KRCModelFactory
+    {
+        public static KRCModel.IKRCModel CreateModel(CommandsImpl ci, ISynchronizeInvoke syi)
+        {
+            KRCModel.IKRCModel model = new KRCModel.KRCModelImpl(ci);
+		
+            KRCModel.Robot.RobotImpl robot = (KRCModel.Robot.RobotImpl)KRCModel.Robot.RobotImpl.Instance;
+            robot.Parent = (KRCModel.ModelElementImpl)(KRCModel.KRCModelImpl)model;
+            model.AddService(typeof(KRCModel.Robot.IRobot), robot);
+
+            KRCModel.KRCModelImpl impl = (KRCModel.KRCModelImpl) model;
+            impl.SetSynchronizeInvoke(syi);
+            return model;
+        }
+    }
+}
