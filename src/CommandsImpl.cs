@@ -51,6 +51,28 @@ namespace BelneVel.HMI
 			}
 		}
 
+		internal CommandsImpl(IKeyBar menuBar, IKeyBar softKeyBar, LeftStatusKeyBar leftStatusKeyBar, RightStatusKeyBar rightStatusKeyBar)
+		{
+			this.menuBar = menuBar;
+			this.softKeyBar = softKeyBar;
+			this.leftStatusKeyBar = leftStatusKeyBar;
+			this.rightStatusKeyBar = rightStatusKeyBar;
+			commandMapTable = new Hashtable();
+			commandStates = new CommandsState();
+
+			softKeyBar.SoftKey += new SoftKeyEventHandler(OnSoftkeyBarSoftKey);
+			menuBar.SoftKey += new SoftKeyEventHandler(OnMenuBarSoftKey);
+			foreach(IKeyBar bar in new IKeyBar[] {menuBar, softKeyBar})
+			{
+				bar.AutoInitializing += new AutoInitializingEventHandler(OnAutoInitializing);
+				bar.AutoInitialized += new EventHandler(OnAutoInitialized);
+				commandStates.EnableCommandEvent += new CommandsState.EnableCommandEventHandler(bar.EnableModulProc);
+				commandStates.CheckCommandEvent += new CommandsState.CheckCommandEventHandler(bar.CheckModulProc);
+				commandStates.EnableButtonEvent += new CommandsState.EnableButtonEventHandler(bar.EnableButton);
+				commandStates.EnablePlugInEvent += new CommandsState.EnablePlugInEventHandler(bar.EnableModulAll);
+			}
+		}
+
 		internal void ToggleOVStep(bool ovJog)
 		{
 			if(ovJog) rightStatusKeyBar.overrideJoggingStatKey.ToggleRange();
@@ -65,15 +87,15 @@ namespace BelneVel.HMI
 		internal void ReinitCommandBars(string menuKeyIni, string menuKeyUserIni, string softKeyIni, string softKeyUserIni)
 		{
 			menuBar.IniFileName = menuKeyIni;
-			if(!File.Exists(menuKeyIni)) MessageHelper.SendInfo(Messages.DataError,menuKeyIni);
+			if(!File.Exists(menuKeyIni)) MessageHelper.SendInfo(Messages.ConfigFileNotFound,menuKeyIni);
 
 			menuBar.IniUserFileName = menuKeyUserIni;
-			if(!File.Exists(menuKeyUserIni)) MessageHelper.SendInfo(Messages.DataError,menuKeyUserIni);
+			if(!File.Exists(menuKeyUserIni)) MessageHelper.SendInfo(Messages.ConfigFileNotFound,menuKeyUserIni);
 			softKeyBar.IniFileName = softKeyIni;
-			if(!File.Exists(softKeyIni)) MessageHelper.SendInfo(Messages.DataError,softKeyIni);
+			if(!File.Exists(softKeyIni)) MessageHelper.SendInfo(Messages.ConfigFileNotFound,softKeyIni);
 			
 			softKeyBar.IniUserFileName = softKeyUserIni;
-			if(!File.Exists(softKeyUserIni)) MessageHelper.SendInfo(Messages.DataError,softKeyUserIni);
+			if(!File.Exists(softKeyUserIni)) MessageHelper.SendInfo(Messages.ConfigFileNotFound,softKeyUserIni);
 		
 			menuBar.Init();
 			softKeyBar.Init();
@@ -316,7 +338,7 @@ namespace BelneVel.HMI
 						else
 							mess = string.Format("{0} ({1})", callingArgs.Command.Key.ToString(), exception.Message);
 
-						MessageHelper.SendInfo(Messages.ModulProcError, callingArgs.Command.PlugInName, mess);
+						MessageHelper.SendInfo(Messages.CommandFailed, callingArgs.Command.PlugInName, mess);
 						if(TraceSwitches.General.TraceError) Trace.WriteLine("CommandsImpl ICommands.Invoke", mess);
 					}
 				}

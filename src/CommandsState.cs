@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using BelneVel.KRCModel.Commands;
-using BelneVel.KRCModel.Commands.Generated;
 
 namespace BelneVel.HMI
 {

@@ -73,7 +73,7 @@ namespace BelneVel.HMI
 
                 SafeNativeMethods.SendMessage(
                   startKrcHwnd,
-                  SafeNativeMethods.WM_COPYDATA,
+                  (int)SafeNativeMethods.WindowsMessage.WM_COPYDATA,
                   0,
                   ref cds);
 

@@ -15,22 +15,11 @@ using System.Windows.Forms;
 using BelneVel.Loader;
 using BelneVel.KRCModel;
 using BelneVel.KRCModel.Commands;
-using BelneVel.KRCModel.Encoder;
 using BelneVel.KRCModel.CrossKrc;
-using BelneVel.KRCModel.IO;
 using BelneVel.KRCModel.Messages;
-using BelneVel.KRCModel.Options;
-using BelneVel.KRCModel.Path;
 using BelneVel.KRCModel.Robot;
 using BelneVel.KRCModel.Robot.Interpreter;
-using BelneVel.KRCModel.Robot.MotionSupervisionChannel;
-using BelneVel.KRCModel.Robot.MotionChannel;
-using NativeWrapper;
-using BelneVel.KRCModel.VarTable;
-using BelneVel.KRCModel.Dnbg;
 using BelneVel.KRCModel.Language;
-using BelneVel.KRCModel.RDS;
-using BelneVel.KRCModel.Geometry;
 using BelneVel.KCPKeyHandling;
 using BelneVel.WindowLayout;
 
@@ -89,20 +78,20 @@ namespace BelneVel.HMI
 			// the jog or the program override is toggled.
 			hmiCommands.AddRange ( new CommandItem[]
 			{
-				new CommandItem ((short) Actions.CHANGE_ONLINE_OPT,			new CommandItem.CommandDelegate(this.ChangeOnlineOpt)),
-				new CommandItem ((short) Actions.ARCHIVENET, 				new CommandItem.CommandDelegate(this.ArchiveNet)),
-				new CommandItem ((short) Actions.RESTORENET,   				new CommandItem.CommandDelegate(this.RestoreNet)),
+				new CommandItem ((short) HMI_MP.ChangeOnlineOpt,			new CommandItem.CommandDelegate(this.ChangeOnlineOpt)),
+				new CommandItem ((short) HMI_MP.ArchiveNet, 				new CommandItem.CommandDelegate(this.ArchiveNet)),
+				new CommandItem ((short) HMI_MP.RestoreNet,   				new CommandItem.CommandDelegate(this.RestoreNet)),
 
-				new CommandItem ((short) Actions.STARTPROCESS,				new CommandItem.CommandDelegate(this.StartProcess)),
-				new CommandItem ((short) Actions.STARTPROCESSWOCULTURETEST,	new CommandItem.CommandDelegate(this.StartProcessWOCultureTest)),
+				new CommandItem ((short) HMI_MP.StartProcess,				new CommandItem.CommandDelegate(this.StartProcess)),
+				new CommandItem ((short) HMI_MP.StartProcessWOCultureTest,	new CommandItem.CommandDelegate(this.StartProcessWOCultureTest)),
 
-				new CommandItem ((short) Actions.SHOW_NAVIGATOR, 			new CommandItem.CommandDelegate(this.ShowNavigator)),
-				new CommandItem ((short) Actions.SHOW_PLUGIN, 				new CommandItem.CommandDelegate(this.ShowPlugIn)),
+				new CommandItem ((short) HMI_MP.ShowNavigator, 			new CommandItem.CommandDelegate(this.ShowNavigator)),
+				new CommandItem ((short) HMI_MP.ShowPlugIn, 				new CommandItem.CommandDelegate(this.ShowPlugIn)),
 
-				new CommandItem ((short) Actions.SHOW_CROSSLOG, 			new CommandItem.CommandDelegate(this.ShowCrossWindow)),
-				new CommandItem ((short) Actions.SAVE_CROSSLOG, 			new CommandItem.CommandDelegate(this.SaveCrossLog)),
-				new CommandItem ((short) Actions.LOG_ON, 					new CommandItem.CommandDelegate(this.CrossLogOn)),
-				new CommandItem ((short) Actions.CLEAR_CROSSLOG, 			new CommandItem.CommandDelegate(this.ClearCrossLog)),
+				new CommandItem ((short) HMI_MP.ShowCrossWindow, 			new CommandItem.CommandDelegate(this.ShowCrossWindow)),
+				new CommandItem ((short) HMI_MP.SaveCrossLog, 			new CommandItem.CommandDelegate(this.SaveCrossLog)),
+				new CommandItem ((short) HMI_MP.CrossLogOn, 					new CommandItem.CommandDelegate(this.CrossLogOn)),
+				new CommandItem ((short) HMI_MP.ClearCrossLog, 			new CommandItem.CommandDelegate(this.ClearCrossLog)),
 
 				new CommandItem ((short) KCPKeyHandling.KCPActions.BOF_REINIT,			new CommandItem.CommandDelegate(this.BofReinit)),
 				new CommandItem ((short) KCPKeyHandling.KCPActions.BOF_EXIT, 			new CommandItem.CommandDelegate(this.OnBofExit)),
@@ -110,10 +99,10 @@ namespace BelneVel.HMI
 				new CommandItem ((short) KCPKeyHandling.KCPActions.OV_STEP_TOGGLE_01 ,	new CommandItem.CommandDelegate(this.OvStepToggel)),
 				new CommandItem ((short) KCPKeyHandling.KCPActions.OV_STEP_TOGGLE_02 ,	new CommandItem.CommandDelegate(this.OvStepToggel)),
 
-                new CommandItem ((short) Actions.APPLY_ACT_DISPLAY,     		new CommandItem.CommandDelegate(this.ApplyActDisplay)),
-                new CommandItem ((short) Actions.CLOSE_AND_ACCEPT_ACT_DISPLAY,  new CommandItem.CommandDelegate(this.CloseAndAcceptActDisplay)),
-                new CommandItem ((short) Actions.CLOSE_AND_CANCEL_ACT_DISPLAY,	new CommandItem.CommandDelegate(this.CloseAndCancelActDisplay)),
-                new CommandItem ((short) Actions.REQUEST_HELP,     				new CommandItem.CommandDelegate(this.RequestHelp))
+                new CommandItem ((short) HMI_MP.ApplyActDisplay,     		new CommandItem.CommandDelegate(this.ApplyActDisplay)),
+                new CommandItem ((short) HMI_MP.CloseAndAcceptActDisplay,  new CommandItem.CommandDelegate(this.CloseAndAcceptActDisplay)),
+                new CommandItem ((short) HMI_MP.CloseAndCancelActDisplay,	new CommandItem.CommandDelegate(this.CloseAndCancelActDisplay)),
+                new CommandItem ((short) HMI_MP.RequestHelp,     				new CommandItem.CommandDelegate(this.RequestHelp))
 			});
 
 			// The same map instance is registered under both names, so a command sent to either
@@ -166,7 +155,7 @@ namespace BelneVel.HMI
                 parameters = new object[0];
 
             // A load that returns null, or a plug-in without a display, leads to the
-            // FailureLoadingDll info message with the requested name.
+            // LoadPlugInFailed info message with the requested name.
             BelneVel.Loader.PlugInData plugin = pluginLoader.Load(arguments[0].ToString());
             if (plugin != null && plugin.PlugInDisplay != null)
             {
@@ -177,7 +166,7 @@ namespace BelneVel.HMI
                 pluginLoader.ShowPlugIn(plugin, parameters);
             }
             else
-                MessageHelper.SendInfo(Messages.FailureLoadingDll, arguments[0].ToString());
+                MessageHelper.SendInfo(Messages.LoadPlugInFailed, arguments[0].ToString());
 
         }
 
@@ -185,19 +174,43 @@ namespace BelneVel.HMI
 		/// hmi command - archive list of files including network information
 		/// </summary>
 		/// <param name="arguments">
-		/// nothing
+		/// the files to archive, meta-expanded; each is copied into the net archive folder
 		/// </param>
 		private void ArchiveNet(object[] arguments)
 		{
+			string folder = NetArchiveFolder();
+			foreach (object file in arguments)
+			{
+				string fileName = krcModel.ExpandMetaPath(file.ToString());
+				System.IO.File.Copy(fileName, System.IO.Path.Combine(folder, System.IO.Path.GetFileName(fileName)), true);
+			}
 		}
 		/// <summary>
 		/// hmi command - restore list of files including network information from an archive
 		/// </summary>
 		/// <param name="arguments">
-		/// nothing
+		/// the files to restore, meta-expanded; each is copied back from the net archive folder
 		/// </param>
 		private void RestoreNet(object[] arguments)
 		{
+			string folder = NetArchiveFolder();
+			foreach (object file in arguments)
+			{
+				string fileName = krcModel.ExpandMetaPath(file.ToString());
+				System.IO.File.Copy(System.IO.Path.Combine(folder, System.IO.Path.GetFileName(fileName)), fileName, true);
+			}
+		}
+
+		/// <summary>
+		/// The net archive folder: the default value of the registry key that enables the
+		/// ArchiveNet and RestoreNet entries.
+		/// </summary>
+		private static string NetArchiveFolder()
+		{
+			using (Microsoft.Win32.RegistryKey net = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LANDALIA Roboter GmbH\Cross3\Manager\Archive\Path\Net"))
+			{
+				return net.GetValue("").ToString();
+			}
 		}
 
 
@@ -287,7 +300,7 @@ namespace BelneVel.HMI
 			{
 				// The operator sees the expanded file name and the exception text, and Trace.Fail
 				// sends the full exception to the trace listeners.
-				MessageHelper.SendInfo(Messages.FailureStartProcess, fileName, exc.Message);
+				MessageHelper.SendInfo(Messages.StartProcessFailed, fileName, exc.Message);
 				Trace.Fail(exc.ToString());
 			}
 		}

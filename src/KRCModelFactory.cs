@@ -1,6 +1,4 @@
 using BelneVel.KRCModel.Robot;
-using BelneVel.KRCModel.Commands.Generated;
-using BelneVel.KRCModel.KPS;
 using System.ComponentModel;
 
 namespace BelneVel.HMI

@@ -11,4 +11,6 @@ namespace BelneVel.HMI {
         CrossLogClearedOk = 18,
         PowerOnFinished = 40
     }
+    public enum LogMessages {
+    }
 }

@@ -10,8 +10,6 @@ using System.Windows.Forms;
 using BelneVel.KRCModel.Robot;
 using BelneVel.KRCModel.Robot.Interpreter;
 using BelneVel.KRCStatusBar;
-using BelneVel.LoaderExtension;
-using BelneVel.PlugIn.Properties.ACCESS;
 using BelneVel.PlugIn.XEditor;
 
 namespace BelneVel.HMI.KRCPanelProvider
