@@ -372,7 +372,7 @@ namespace BelneVel.AxMoveStatKeyLib
 		public short IncState { get; set; }
 		public bool UserKeys { get; set; }
 		public bool SafetySwitch { get; set; }
-		public bool MouseMove { get; set; }
+		public new bool MouseMove { get; set; }
 
 		/// <summary>The operator chooses an increment on the mode key.</summary>
 		public void SelectIncState(short state)
