@@ -383,6 +383,7 @@ namespace BelneVel.KRCModel.CrossKrc
 		public static readonly ArrayList Lines = new ArrayList();
 		public static bool Logging = true;
 		public static Form Window;
+		public static ShowLogType Shown;
 
 		public static void Append(string line)
 		{
@@ -391,6 +392,7 @@ namespace BelneVel.KRCModel.CrossKrc
 
 		public static void ShowLog(ShowLogType show)
 		{
+			Shown = show;
 			if (Window == null || Window.IsDisposed)
 			{
 				Window = new Form();
@@ -403,9 +405,9 @@ namespace BelneVel.KRCModel.CrossKrc
 				Window.Controls.Add(text);
 			}
 			Window.Controls[0].Text = string.Join(Environment.NewLine, (string[])Lines.ToArray(typeof(string)));
+			Window.Show();
 			Window.WindowState = show == ShowLogType.ShowAsMinimized ? FormWindowState.Minimized
 				: show == ShowLogType.ShowAsNavigator ? FormWindowState.Maximized : FormWindowState.Normal;
-			Window.Show();
 		}
 
 		public static void SaveCrossLog(string fileName)
