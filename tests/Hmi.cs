@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -21,9 +20,9 @@ namespace BelneVel.HMI.Tests
 	{
 		internal readonly DorraToForm Form = new DorraToForm();
 
-		internal Hmi()
+		internal Hmi(bool show = true)
 		{
-			Form.Show();
+			if (show) Form.Show();
 		}
 
 		internal ICommands Commands { get { return Form.commands; } }
@@ -73,21 +72,24 @@ namespace BelneVel.HMI.Tests
 			return (T)Form.leftStatusKeyBar.Controls[name];
 		}
 
-		/// <summary>Runs a test with one section of the config file replaced.</summary>
-		internal static void WithSection(string name, string xml, Action test)
+		/// <summary>Runs a test in an application domain whose config file has one section replaced;
+		/// gives what the test stored under "result".</summary>
+		internal static object WithSection(string name, string xml, CrossAppDomainDelegate test)
 		{
-			string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-			string original = File.ReadAllText(file);
-			File.WriteAllText(file, Regex.Replace(original, "<" + name + ">.*?</" + name + ">", xml, RegexOptions.Singleline));
-			ConfigurationManager.RefreshSection("belnevel.hmi/" + name);
+			AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+			string file = Path.Combine(setup.ApplicationBase, name + Guid.NewGuid() + ".config");
+			File.WriteAllText(file, Regex.Replace(File.ReadAllText(setup.ConfigurationFile), "<" + name + ">.*?</" + name + ">", xml, RegexOptions.Singleline));
+			setup.ConfigurationFile = file;
+			AppDomain domain = AppDomain.CreateDomain(name, null, setup);
 			try
 			{
-				test();
+				domain.DoCallBack(test);
+				return domain.GetData("result");
 			}
 			finally
 			{
-				File.WriteAllText(file, original);
-				ConfigurationManager.RefreshSection("belnevel.hmi/" + name);
+				AppDomain.Unload(domain);
+				File.Delete(file);
 			}
 		}
 	}
