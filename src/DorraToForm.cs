@@ -44,6 +44,7 @@ namespace BelneVel.HMI
 			rightStatusKeyBar = new RightStatusKeyBar();
 			commands = new CommandsImpl(menuBar, softKeyBar, leftStatusKeyBar, rightStatusKeyBar);
 			model = KRCModelFactory.CreateModel(commands, this);
+			MessageView messageView = new MessageView(model.Messages);
 			model.AddService(typeof(IPlugInLoader), new PlugInLoader(model));
 			model.AddService(typeof(IWindowLayouter), windowLayouter);
 			model.AddService(typeof(KcpKeyFilter), kcpKeyFilter);
@@ -62,10 +63,10 @@ namespace BelneVel.HMI
 			commands.ReinitCommandBars(Config.CommandKeyIni.MenuKeyIniFullPath, Config.CommandKeyIni.MenuKeyUserIniFullPath,
 				Config.CommandKeyIni.SoftKeyIniFullPath, Config.CommandKeyIni.SoftKeyUserIniFullPath);
 			((ICommands)commands).SetMenuBar(this, new MenuBarEventArgs(new MenuBarIdentifyer("HMI", "MAIN")));
-			statusBar.AddPanel(new HMIPanelProvider(), "XeditIP", new NameValueCollection());
-			statusBar.AddPanel(new HMIPanelProvider(), "ProIPName", new NameValueCollection());
+			HMIPanelProvider panelProvider = new HMIPanelProvider();
+			statusBar.AddPanel(panelProvider, "XeditIP", new NameValueCollection());
+			statusBar.AddPanel(panelProvider, "ProIPName", new NameValueCollection());
 
-			MessageView messageView = new MessageView(model.Messages);
 			windowLayouter.Dock = DockStyle.Fill;
 			leftStatusKeyBar.Dock = DockStyle.Left;
 			rightStatusKeyBar.Dock = DockStyle.Right;

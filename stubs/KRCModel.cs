@@ -51,7 +51,7 @@ namespace BelneVel.KRCModel
 
 		public virtual object GetService(Type serviceType)
 		{
-			return parent == null ? null : parent.GetService(serviceType);
+			return null;
 		}
 
 		public void Dispose()
