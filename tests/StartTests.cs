@@ -25,6 +25,7 @@ namespace BelneVel.HMI.Tests
 			bool ready = false;
 
 			using (Process hmi = Process.Start(start))
+			using (new System.Threading.Timer(o => hmi.Kill(), null, 60000, System.Threading.Timeout.Infinite))
 			{
 				while (!ready && !hmi.StandardError.EndOfStream)
 					ready = hmi.StandardError.ReadLine().Contains("BroadcastSystemMessage");
