@@ -149,7 +149,7 @@ namespace BelneVel.HMI.Tests
 			Assert.Same(hmi.Loader["Editor"].PlugIn, hmi.Form.windowLayouter.CurrentDisplay);
 			Assert.Equal(DispMode.Full, hmi.Loader["Editor"].PlugInDisplay.DisplayMode);
 			Assert.Equal(new[] { "LoadPlugInFailed", "LoadPlugInFailed" }, hmi.MessageKeys);
-			Assert.Equal("NoSuchPlugIn", hmi.Messages.Items.Count > 1 ? ((MessageData)hmi.Messages.Items[1]).Parameters[0] : null);
+			Assert.Equal("NoSuchPlugIn", ((MessageData)hmi.Messages.Items[1]).Parameters[0]);
 		}
 
 		[Fact]
