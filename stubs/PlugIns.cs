@@ -199,7 +199,22 @@ namespace BelneVel.Loader
 
 		public void Load(PlugInData data)
 		{
-			if (data.PlugIn == null) data.PlugIn = (IPlugIn)Activator.CreateInstance(data.Type, model, data);
+			if (data.PlugIn != null) return;
+			data.PlugIn = (IPlugIn)Activator.CreateInstance(data.Type, model, data);
+			if (data.PlugInDisplay != null) ((Control)data.PlugIn).VisibleChanged += OnDisplayVisibleChanged;
+		}
+
+		/// <summary>When the current display is hidden while the layouter is seen, the display under
+		/// it that is still seen is shown as current again.</summary>
+		private void OnDisplayVisibleChanged(object sender, EventArgs e)
+		{
+			WindowLayouter layouter = (WindowLayouter)model.GetService(typeof(IWindowLayouter));
+			if (((Control)sender).Visible || layouter.CurrentDisplay != sender || !layouter.Visible) return;
+			foreach (Control control in layouter.Controls)
+			{
+				PlugInData data = Array.Find(PlugIns, delegate(PlugInData d) { return d.PlugIn == control; });
+				if (control.Visible && data != null) { ShowPlugIn(data); return; }
+			}
 		}
 
 		public PlugInData Load(string name)
@@ -218,10 +233,10 @@ namespace BelneVel.Loader
 			if (CurrentPlugInChanged != null) CurrentPlugInChanged(data);
 		}
 
-		/// <summary>Navigator and editor count as user interface plug-ins.</summary>
+		/// <summary>The navigator counts as the user interface plug-in.</summary>
 		private static bool Fits(PlugInData data, PlugInRole role)
 		{
-			return data.Role == role || (role == PlugInRole.UserInterface && data.Role != PlugInRole.KRC);
+			return data.Role == role || (role == PlugInRole.UserInterface && data.Role == PlugInRole.Navigator);
 		}
 
 		public PlugInData GetCurrentPlugIn(PlugInRole role)

@@ -158,11 +158,11 @@ namespace BelneVel.HMI.Tests
 			Hmi hmi = new Hmi();
 			Assert.Same(hmi.Loader["Navigator"].PlugIn, hmi.Form.windowLayouter.CurrentDisplay);
 			hmi.Invoke(HMI_MP.ShowPlugIn, "Editor");
-			((Control)hmi.Loader["Editor"].PlugIn).Hide();
 
 			hmi.Invoke(HMI_MP.ShowNavigator);
 
-			Assert.True(((Control)hmi.Loader["Editor"].PlugIn).Visible);
+			Assert.Same(hmi.Loader["Navigator"].PlugIn, hmi.Form.windowLayouter.CurrentDisplay);
+			Assert.Contains("skOpen", Hmi.Shown(hmi.Form.softKeyBar));
 		}
 
 		[Theory]

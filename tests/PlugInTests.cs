@@ -47,6 +47,8 @@ namespace BelneVel.HMI.Tests
 			File.WriteAllText(Path.Combine(folder, "new.dat"), "");
 			hmi.Invoke(HMI_MP.CloseAndCancelActDisplay);
 			Assert.False(editor.Visible);
+			Assert.Same(navigator, hmi.Form.windowLayouter.CurrentDisplay);
+			Assert.Contains("skOpen", Hmi.Shown(hmi.Form.softKeyBar));
 			Assert.Contains("new.dat", navigator.Files.Items.Cast<string>());
 			Assert.Equal("Navigator", navigator.Controls[1].Text);
 		}
