@@ -92,13 +92,13 @@ namespace BelneVel.HMI
             {
                 // CreateSubKey opens the key or creates it under HKLM. The value is a 64-bit QWORD
                 // named timeStampName, so writing the same name again overwrites the earlier tick.
-                RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\LANDALIA Roboter GmbH\Performance\PowerOn");
-                key.SetValue(timeStampName, Pentium.GetRdts(), RegistryValueKind.QWord);
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\LANDALIA Roboter GmbH\Performance\PowerOn"))
+                    key.SetValue(timeStampName, Pentium.GetRdts(), RegistryValueKind.QWord);
             }
             else if (IsPowerOff)
             {
-                RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\LANDALIA Roboter GmbH\Performance\PowerOff");
-                key.SetValue(timeStampName, Pentium.GetRdts(), RegistryValueKind.QWord);
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\LANDALIA Roboter GmbH\Performance\PowerOff"))
+                    key.SetValue(timeStampName, Pentium.GetRdts(), RegistryValueKind.QWord);
             }
 
             // The sub-module is used as the instance, so an empty sub-module produces a message

@@ -53,6 +53,7 @@ namespace BelneVel.HMI
             RegistryKey net = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LANDALIA Roboter GmbH\Cross3\Manager\Archive\Path\Net");
             if (net != null)
             {
+                net.Close();
                 enableNetArchiveRestore = true;
             }
             else

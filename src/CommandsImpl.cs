@@ -122,11 +122,18 @@ namespace BelneVel.HMI
 
 			if( disposing )
 			{
+				if(Parent != null)
+				{
+					((IKRCModel)Parent).Language.LanguageChanged -= new LanguageChangedEventHandler(OnLanguageChanged);
+					((IKRCModel)Parent).UserText.ConfigChanged -= new ConfigChangedEventHandler(OnUserTextConfigChanged);
+					((IKRCModel)Parent).UserModeChanged -= new EventHandler(OnUserModeChanged);
+				}
 				softKeyBar = null;
 				menuBar = null;
 				rightStatusKeyBar = null;
 				leftStatusKeyBar = null;
 			}
+			base.Dispose(disposing);
 		}
 
 

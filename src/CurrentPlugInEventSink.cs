@@ -4,7 +4,7 @@
  * editor and the editor's file-name and buffer events update the browser. A program-state change
  * of interpreter 1 puts the debugger into Step1 when no debug mode is set. Init must run after
  * construction to fetch services, subscribe and create the command helpers; Dispose detaches the
- * plug-in handlers.
+ * plug-in and program-state handlers.
  */
 using System;
 using System.ComponentModel;
@@ -142,8 +142,8 @@ namespace BelneVel.HMI
 						// When the current debugger cannot debug, the editor registered for "SRC"
 						// becomes the debugger before Step1 is set.
 						PlugInData pd = plugInLoader.GetEditorPlugIn("SRC");
-						SetCurrentDebugger(pd.PlugIn as IEditorDebug);
-						debugger.DebugMode = DebugModes.Step1;
+						SetCurrentDebugger(pd != null ? pd.PlugIn as IEditorDebug : null);
+						if (debugger != null) debugger.DebugMode = DebugModes.Step1;
 					}
 				}
 			}
@@ -154,6 +154,7 @@ namespace BelneVel.HMI
 		public void Dispose()
 		{
 			plugInLoader.CurrentPlugInChanged -= new CurrentPlugInChangedHandler(OnCurrentPlugInChanged);
+			robot.Interpreters[1].ProgramStateChanged -= new ProgramStateChangedEventHandler(OnProgramStateChanged);
 			SetCurrentEditor(null);
 			SetCurrentNavigator(null);
 		}

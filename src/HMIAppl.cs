@@ -94,15 +94,16 @@ namespace BelneVel.HMI
                     Trace.Flush();
                     try
                     {
-                        DefaultTraceListener dtl = Trace.Listeners["Default"] as DefaultTraceListener;
-                        // Copies the log only when a listener named "Default" is still registered
-                        // and its log file exists; "x.exe.log" becomes
+                        string logFileName = Path.Combine(GetLogDirectory(), Path.GetFileName(Application.ExecutablePath) + ".log");
+                        // Copies the trace log of TraceInit when its file exists, after closing the
+                        // listeners that hold it open; "x.exe.log" becomes
                         // "x.exe.exception_at_<yyMMdd_HHmmss>.log".
-                        if (endWithException && dtl != null && File.Exists(dtl.LogFileName) )
+                        if (endWithException && File.Exists(logFileName) )
                         {
-                            string copyFile = Path.ChangeExtension(dtl.LogFileName, String.Format("exception_at_{0}.log", 
+                            Trace.Close();
+                            string copyFile = Path.ChangeExtension(logFileName, String.Format("exception_at_{0}.log", 
                                 DateTime.Now.ToString("yyMMdd_HHmmss")));
-                            File.Copy(dtl.LogFileName, copyFile);
+                            File.Copy(logFileName, copyFile);
                         }
                         Process crntProcess = Process.GetCurrentProcess();
                         // The process terminates itself here rather than returning from Main.
@@ -258,7 +259,7 @@ namespace BelneVel.HMI
         {
             Process proccess = Process.GetCurrentProcess();
             MinidumpExceptionInfo info = new MinidumpExceptionInfo();
-            info.ThreadId = Thread.CurrentThread.ManagedThreadId;
+            info.ThreadId = AppDomain.GetCurrentThreadId();
             info.ExceptionPointers = Marshal.GetExceptionPointers();
             // With no exception pointers available nothing is written, so a call outside exception
             // handling does nothing.

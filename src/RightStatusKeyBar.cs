@@ -446,6 +446,15 @@ namespace BelneVel.HMI
 
 				kcpContrastStatKey	.Dispose();
 				kcpBrightnessStatKey.Dispose();
+
+				// keys taken out of the button panels by SetStatKeyBar have no parent left
+				foreach(Control key in movementStatKeys)	key.Dispose();
+				foreach(Control key in parameterStatKeys)	key.Dispose();
+				foreach(Control key in dummyButtons)		key.Dispose();
+				foreach(Control key in new object[] { overrideProgramStatKey, overrideJoggingStatKey, externalAxisStatkey, incrementStatKey, coordinatesStatKey, dominateStatKey })
+					key.Dispose();
+				if (components != null)
+					components.Dispose();
 			}
 			base.Dispose(disposing);
 		}

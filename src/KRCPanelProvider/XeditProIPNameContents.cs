@@ -105,7 +105,7 @@ namespace BelneVel.HMI.KRCPanelProvider
 					int dotIndex = fullProgramName.LastIndexOf(".",StringComparison.OrdinalIgnoreCase);
 
 					if(slashIndex < 0) slashIndex = -1;
-					if(dotIndex < 0) dotIndex = fullProgramName.Length;
+					if(dotIndex <= slashIndex) dotIndex = fullProgramName.Length;
 
 					int count = dotIndex - (slashIndex+1);
 
