@@ -49,8 +49,8 @@ namespace BelneVel.HMI
             // RegisterWindowMessage returns the same id for the same string in every process,
             // which lets receivers recognise the broadcast.
             uint msgId = SafeNativeMethods.RegisterWindowMessage(HmiReadyMessage);
-            uint iMsgType = 0x32; // BSF_FORCEIFHUNG | BSF_POSTMESSAGE | BSF_IGNORECURRENTTASK
-            uint iRecipients = 0x8; // BSM_APPLICATIONS
+            uint iMsgType = (uint)(SafeNativeMethods.SendOptions.BSF_FORCEIFHUNG | SafeNativeMethods.SendOptions.BSF_POSTMESSAGE | SafeNativeMethods.SendOptions.BSF_IGNORECURRENTTASK);
+            uint iRecipients = (uint)SafeNativeMethods.Receiver.BSM_APPLICATIONS;
             SafeNativeMethods.BroadcastSystemMessage(iMsgType, ref iRecipients, msgId, IntPtr.Zero, IntPtr.Zero);
         }
 

@@ -113,7 +113,7 @@ namespace BelneVel.HMI
 				this.buttonPanels[i].Name			= "ButtonPanel"+i.ToString();
 			}
 			this.Controls.AddRange(this.buttonPanels);
-			this.Size = new System.Drawing.Size(40, 208);
+			this.Size = new System.Drawing.Size(STATKEYBARWIDTH, 208);
 
 			for (int i=0; i<this.dummyButtons.Length; i++)
 			{
@@ -273,7 +273,7 @@ namespace BelneVel.HMI
 
 		private int CalcItemHight()
 		{
-			return 60;
+			return STATKEYHEIGHT;
 		}
 
 		private int CalcItemPos(int index, int itemHight)
