@@ -279,21 +279,21 @@ namespace BelneVel.HMI
             // ""hi""". An empty string writes nothing, leaving an empty slot between separators.
             if (!String.IsNullOrEmpty(message))
             {
-                int num;
-                StringBuilder builder1 = new StringBuilder("\"");
-                int num1 = 0;
-                // num1 marks the start of the text not yet copied. Each pass copies up to the next
-                // quote, appends the doubled quote and resumes just after it.
-                while (((num = message.IndexOf('"', num1)) != -1))
+                int quoteIndex;
+                StringBuilder builder = new StringBuilder("\"");
+                int start = 0;
+                // start marks the beginning of the text not yet copied. Each pass copies up to the
+                // next quote, appends the doubled quote and resumes just after it.
+                while ((quoteIndex = message.IndexOf('"', start)) != -1)
                 {
-                    builder1.Append(message, num1, (num - num1));
-                    builder1.Append("\"\"");
-                    num1 = (num + 1);
+                    builder.Append(message, start, quoteIndex - start);
+                    builder.Append("\"\"");
+                    start = quoteIndex + 1;
                 }
                 // Copies the tail after the last quote, or the whole message if it contained none.
-                builder1.Append(message, num1, (message.Length - num1));
-                builder1.Append("\"");
-                Write(builder1.ToString());
+                builder.Append(message, start, message.Length - start);
+                builder.Append("\"");
+                Write(builder.ToString());
             }
         }
         #endregion

@@ -273,17 +273,17 @@ namespace BelneVel.HMI
 
 		private bool CommandMapInvoke(CommandCallingEventArgs callingArgs)
 		{
-			bool b = false;
+			bool found = false;
 
 			CommandMap cmdMap = (CommandMap)commandMapTable[callingArgs.Command.PlugInName.ToUpper(System.Globalization.CultureInfo.InvariantCulture)];
 			
 			if(cmdMap != null)
 			{
-				b = true;
+				found = true;
 				callingArgs.Handled = cmdMap.Invoke(callingArgs.Command);
 			}
 
-			return b;
+			return found;
 		}
 
 

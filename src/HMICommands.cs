@@ -314,10 +314,10 @@ namespace BelneVel.HMI
 			// In .NET Framework, Encoding.Default is the system ANSI code page. It is compared
 			// with the ANSI code page of the current UI culture, so system 1252 with a culture on
 			// 1252 passes, while a culture on 1251 raises the dialog.
-			int codePage1 = System.Text.Encoding.Default.CodePage;
-			int codePage2 = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage;
+			int systemCodePage = System.Text.Encoding.Default.CodePage;
+			int cultureCodePage = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage;
 
-			return (codePage1 == codePage2);
+			return (systemCodePage == cultureCodePage);
 		}
 
 
