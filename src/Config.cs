@@ -321,9 +321,7 @@ namespace BelneVel.HMI
                     // bool.Parse accepts only "true" or "false", in any case and with surrounding
                     // white space; any other configured value throws FormatException to the
                     // caller.
-                    bool _EnableExit = bool.Parse(GetConfigIniValue("EnableExitDialog", "false"));
-
-                    return _EnableExit;
+                    return bool.Parse(GetConfigIniValue("EnableExitDialog", "false"));
                 }
             }
 
@@ -335,9 +333,7 @@ namespace BelneVel.HMI
             {
                 get
                 {
-                    bool _DoubleClickIniFile = bool.Parse(GetConfigIniValue("ExitWithDoubleClick", "false"));
-
-                    return _DoubleClickIniFile;
+                    return bool.Parse(GetConfigIniValue("ExitWithDoubleClick", "false"));
                 }
             }
 
@@ -349,9 +345,7 @@ namespace BelneVel.HMI
             {
                 get
                 {
-                    bool _DoubleClickIniFile = bool.Parse(GetConfigIniValue("MinimizeWithDoubleClick", "false"));
-
-                    return _DoubleClickIniFile;
+                    return bool.Parse(GetConfigIniValue("MinimizeWithDoubleClick", "false"));
                 }
             }
 
@@ -366,9 +360,7 @@ namespace BelneVel.HMI
                 {
                     // This is the only mouse setting that defaults to true when it is not
                     // configured.
-                    bool _DoubleClickIniFile = bool.Parse(GetConfigIniValue("ShowDialogWithClick", "true"));
-
-                    return _DoubleClickIniFile;
+                    return bool.Parse(GetConfigIniValue("ShowDialogWithClick", "true"));
                 }
             }
             #endregion
@@ -381,7 +373,7 @@ namespace BelneVel.HMI
             /// </summary>
             private static string GetConfigIniValue(string name, string defaultValue)
             {
-                string _ConfigIniFile = defaultValue;
+                string _configValue = defaultValue;
 
                 NameValueCollection configSection = (NameValueCollection)ConfigurationManager.GetSection("belnevel.hmi/mousefeature");
 
@@ -389,10 +381,10 @@ namespace BelneVel.HMI
                 {
                     object setting = configSection[name];
                     if (setting != null)
-                        _ConfigIniFile = setting.ToString();
+                        _configValue = setting.ToString();
                 }
 
-                return _ConfigIniFile;
+                return _configValue;
             }
             #endregion
 
