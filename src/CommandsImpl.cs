@@ -257,7 +257,6 @@ namespace BelneVel.HMI
 		private MenuBarIdentifyer currentMUB;
 		void ICommands.SetMenuBar(object sender, MenuBarEventArgs e)		
 		{
-			Control control = sender as Control;
 			RaiseMenuKeyBarChanging(e);
 			currentMUB = e.MenuBar;
 			menuBar.SetSoftKeyBar(e.ModuleName,e.Name);

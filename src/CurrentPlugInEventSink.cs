@@ -116,9 +116,7 @@ namespace BelneVel.HMI
 			}
 			else
 			{
-                EditModes em = ea.EditMode;
-
-				((IXEditor)pd.PlugInDisplay).OpenBuffer(ea.FileName, em);
+				((IXEditor)pd.PlugInDisplay).OpenBuffer(ea.FileName, ea.EditMode);
 			}
 			if (TraceSwitches.General.TraceInfo) Trace.WriteLine("OnFileHandlerEditFile: " + ea.FileName);
 		}

@@ -105,9 +105,8 @@ namespace BelneVel.HMI
                                 DateTime.Now.ToString("yyMMdd_HHmmss")));
                             File.Copy(logFileName, copyFile);
                         }
-                        Process crntProcess = Process.GetCurrentProcess();
                         // The process terminates itself here rather than returning from Main.
-                        crntProcess.Kill();
+                        Process.GetCurrentProcess().Kill();
                         BootLog.WriteLine("HMIAppl", "Application Killed");
                     }
                     catch (System.Exception rex)

@@ -10,7 +10,7 @@ namespace BelneVel.HMI
             KRCModel.IKRCModel model = new KRCModel.KRCModelImpl(ci);
 		
             KRCModel.Robot.RobotImpl robot = (KRCModel.Robot.RobotImpl)KRCModel.Robot.RobotImpl.Instance;
-            robot.Parent = (KRCModel.ModelElementImpl)(KRCModel.KRCModelImpl)model;
+            robot.Parent = (KRCModel.KRCModelImpl)model;
             model.AddService(typeof(KRCModel.Robot.IRobot), robot);
 
             KRCModel.KRCModelImpl impl = (KRCModel.KRCModelImpl) model;

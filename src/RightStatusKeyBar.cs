@@ -475,8 +475,6 @@ namespace BelneVel.HMI
 		protected ParamKeyBar currentPKB	= null;
 		internal	void SetParamKeyBar(object sender, ParamKeyBarEventArgs ea)
 		{
-			Control cntrlSender	= sender as Control;
-
 			if (this.currentPKB != null)
 			{
 				for (int i=0; i<5; i++)
