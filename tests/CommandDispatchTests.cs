@@ -11,7 +11,7 @@ namespace BelneVel.HMI.Tests
 {
 	public class CommandDispatchTests
 	{
-		// Job 2: a menu entry runs its module procedure through the command map "HMI".
+		// A menu entry runs its module procedure through the command map "HMI".
 		[Fact]
 		public void MenuEntryRunsItsHmiCommand()
 		{
@@ -97,7 +97,7 @@ namespace BelneVel.HMI.Tests
 			Assert.StartsWith("HMI#5000 (", failure[1]);
 		}
 
-		// Job 3: soft key bars follow the current display; an unknown one falls back to STANDARD SKLCLOSE.
+		// Soft key bars follow the current display; an unknown one falls back to STANDARD SKLCLOSE.
 		[Fact]
 		public void SoftKeyBarComesOnlyFromTheCurrentDisplay()
 		{
@@ -150,7 +150,7 @@ namespace BelneVel.HMI.Tests
 			Assert.Contains("miFile", Hmi.Shown(hmi.Form.menuBar));
 		}
 
-		// Job 4: enabling states are kept and replayed when a bar initializes again.
+		// Enabling states are kept and replayed when a bar initializes again.
 		[Fact]
 		public void EnablingIsReplayedAfterTheBarsInitializeAgain()
 		{

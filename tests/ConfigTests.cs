@@ -6,7 +6,7 @@ namespace BelneVel.HMI.Tests
 {
 	public class ConfigTests
 	{
-		// Job 12: the settings are read from the config file; the command ini paths are made full.
+		// The settings are read from the config file; the command ini paths are made full.
 		[Fact]
 		public void SettingsAreReadAndCommandIniPathsMadeFull()
 		{

@@ -20,7 +20,7 @@ namespace BelneVel.HMI.Tests
 	{
 		private const string NetKey = @"SOFTWARE\LANDALIA Roboter GmbH\Cross3\Manager\Archive\Path\Net";
 
-		// Job 5: the popups follow the operation mode and interpreter 1; tool activation its program state.
+		// The popups follow the operation mode and interpreter 1; tool activation its program state.
 		[Fact]
 		public void PopupsAndToolActivateFollowModeAndProgramState()
 		{
@@ -41,7 +41,7 @@ namespace BelneVel.HMI.Tests
 			Assert.False(Hmi.Entry(hmi.Form.menuBar, "miShowToolActivate").Enabled);
 		}
 
-		// Job 5 and 6: the net entries follow the registry key, whose folder ArchiveNet and RestoreNet use.
+		// The net entries follow the registry key, whose folder ArchiveNet and RestoreNet use.
 		[Fact]
 		public void ArchiveNetAndRestoreNetCopyThroughTheRegistryFolder()
 		{
@@ -71,7 +71,7 @@ namespace BelneVel.HMI.Tests
 			}
 		}
 
-		// Job 6: the override step keys of the right bar are toggled by the pendant actions.
+		// The override step keys of the right bar are toggled by the pendant actions.
 		[Fact]
 		public void OvStepToggelTogglesTheOverrideNamedByItsArgument()
 		{

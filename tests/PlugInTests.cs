@@ -28,7 +28,7 @@ namespace BelneVel.HMI.Tests
 			return folder;
 		}
 
-		// Job 7: a file chosen in the navigator opens in the editor; closing it returns to the navigator.
+		// A file chosen in the navigator opens in the editor; closing it returns to the navigator.
 		[Fact]
 		public void ChosenFileOpensInTheEditorAndItsClosingRefreshesTheNavigator()
 		{
@@ -74,7 +74,7 @@ namespace BelneVel.HMI.Tests
 			Assert.Equal(DebugModes.Step1, editor.DebugMode);
 		}
 
-		// Job 8: the status bar shows the program line and the program name in their states.
+		// The status bar shows the program line and the program name in their states.
 		[Fact]
 		public void StatusBarShowsProgramLineAndProgramName()
 		{

@@ -25,7 +25,7 @@ namespace BelneVel.HMI.Tests
 				return reader.ReadToEnd().TrimEnd().Split('\n').Last();
 		}
 
-		// Job 14: BootLog stores timestamps while powering on and traces each one; EventSender ends the power-on phase.
+		// BootLog stores timestamps while powering on and traces each one; EventSender ends the power-on phase.
 		[Fact]
 		public void BootLogStoresTimestampsUntilEventSenderIsReady()
 		{

@@ -11,7 +11,7 @@ namespace BelneVel.HMI.Tests
 {
 	public class StartTests
 	{
-		// Job 1: dorrato.exe starts, keeps the previous trace log, writes the boot timestamps and reports Ready.
+		// dorrato.exe starts, keeps the previous trace log, writes the boot timestamps and reports Ready.
 		[Fact]
 		public void ProgramStartsWithTraceLogBootTimestampsAndReady()
 		{
@@ -45,7 +45,7 @@ namespace BelneVel.HMI.Tests
 			typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hmi.Form.statusBar, new object[] { EventArgs.Empty });
 		}
 
-		// Job 13: a double click exits after a Yes to the exit question.
+		// A double click exits after a Yes to the exit question.
 		[Fact]
 		public void DoubleClickExitsAfterYes()
 		{

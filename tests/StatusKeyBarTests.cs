@@ -33,7 +33,7 @@ namespace BelneVel.HMI.Tests
 			Press(hmi, KcpKeys.HmiKey6);
 		}
 
-		// Job 9: the mode key sets the right bar's layout and the robot's jog mode.
+		// The mode key sets the right bar's layout and the robot's jog mode.
 		[Fact]
 		public void ModeKeySetsTheRightBarAndTheJogMode()
 		{
@@ -124,7 +124,7 @@ namespace BelneVel.HMI.Tests
 			Assert.True(((AxEAxisStatKey)right.externalAxisStatkey).Cartesian);
 		}
 
-		// Job 10: with the pendant connected, contrast and brightness keys set the pendant's values.
+		// With the pendant connected, contrast and brightness keys set the pendant's values.
 		[Fact]
 		public void PendantKeysSetContrastAndBrightnessWhileThePendantIsConnected()
 		{
@@ -196,7 +196,7 @@ namespace BelneVel.HMI.Tests
 			Assert.False(hmi.Form.leftStatusKeyBar.ParamKeysVisible);
 		}
 
-		// Job 11: language and user mode changes reach every bar.
+		// Language and user mode changes reach every bar.
 		[Fact]
 		public void LanguageAndUserModeReachEveryBar()
 		{
