@@ -68,23 +68,23 @@ namespace BelneVel.HMI
         public static void WriteTimeStamp(string subModule, string action, string postFix)
         {
             string timeStampName;
-            string action2 = action;
+            string fullAction = action;
             // Example: action "Update" with postFix "Start" gives "Update_Start". A null or empty
             // postFix leaves the action unchanged.
             if (!String.IsNullOrEmpty(postFix))
             {
-                action2 += "_" + postFix;
+                fullAction += "_" + postFix;
             }
             // Example with Application "HMI": no sub-module gives "HMI_Init", and sub-module
             // "ImageManager" gives "HMI_ImageManager:Update_Start".
             if (String.IsNullOrEmpty(subModule))
             {
-                timeStampName = Application + "_" + action2;
+                timeStampName = Application + "_" + fullAction;
 
             }
             else
             {
-                timeStampName = Application + "_" + subModule + ":" + action2;
+                timeStampName = Application + "_" + subModule + ":" + fullAction;
             }
             // The two setters always clear the other flag, so a timestamp lands in at most one
             // key. With both flags false it is only traced, not stored.
@@ -103,7 +103,7 @@ namespace BelneVel.HMI
 
             // The sub-module is used as the instance, so an empty sub-module produces a message
             // such as "::Init".
-            WriteLine(subModule, action2);
+            WriteLine(subModule, fullAction);
         }
 
         private static string application;
