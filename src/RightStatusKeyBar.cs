@@ -333,12 +333,12 @@ namespace BelneVel.HMI
 		}
 
 		RightSKBType currentRightStatKeyBarType;
-		internal void SetStatKeyBar(RightSKBType	rSBKType)
+		internal void SetStatKeyBar(RightSKBType	skbType)
 		{
-			if (currentRightStatKeyBarType == rSBKType)
+			if (currentRightStatKeyBarType == skbType)
 				return;// expected result is already set
 
-			currentRightStatKeyBarType = rSBKType;
+			currentRightStatKeyBarType = skbType;
 
 			this.SuspendLayout();
 			try
@@ -350,7 +350,7 @@ namespace BelneVel.HMI
 					this.buttonPanels[i].Controls.Clear();
 				}
 
-				switch (rSBKType)
+				switch (skbType)
 				{
 					case RightSKBType.JoggingDisabled:
 						this.overrideProgramStatKey.Enabled = true;
