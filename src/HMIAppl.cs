@@ -94,7 +94,7 @@ namespace BelneVel.HMI
                     Trace.Flush();
                     try
                     {
-                        string logFileName = Path.Combine(GetLogDirectory(), Path.GetFileName(Application.ExecutablePath) + ".log");
+                        string logFileName = GetTraceLogPath();
                         // Copies the trace log of TraceInit when its file exists, after closing the
                         // listeners that hold it open; "x.exe.log" becomes
                         // "x.exe.exception_at_<yyMMdd_HHmmss>.log".
@@ -158,9 +158,7 @@ namespace BelneVel.HMI
         private static void TraceInit()
         {
             string filename;
-            // The log is named after the executable, e.g. "x.exe" gives "x.exe.log" in the log
-            // directory.
-            filename = Path.Combine(GetLogDirectory(), Path.GetFileName(Application.ExecutablePath) + ".log");
+            filename = GetTraceLogPath();
 
             // Keeps exactly one previous run: an existing log becomes ".last", replacing any older
             // ".last" file.
@@ -201,6 +199,13 @@ namespace BelneVel.HMI
             return mtxCreated;
         }
         #endregion
+
+        private static string GetTraceLogPath()
+        {
+            // The log is named after the executable, e.g. "x.exe" gives "x.exe.log" in the log
+            // directory.
+            return Path.Combine(GetLogDirectory(), Path.GetFileName(Application.ExecutablePath) + ".log");
+        }
 
         internal static string GetDumpLogPath()
         {
