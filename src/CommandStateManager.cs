@@ -50,7 +50,7 @@ namespace BelneVel.HMI
             bool enableNetArchiveRestore;
             // Only the existence of the key matters; none of its values are read. Both entries are
             // always enabled or disabled together.
-            RegistryKey net = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LANDALIA Roboter GmbH\Cross3\Manager\Archive\Path\Net");
+            RegistryKey net = Registry.LocalMachine.OpenSubKey(NetArchiveKey);
             if (net != null)
             {
                 net.Close();
@@ -103,6 +103,7 @@ namespace BelneVel.HMI
             krcModel.Commands.CheckModulProc(this, new CheckModulProcEventArgs("HMI", (short)ProcID, bChecked));
         }
 
+        internal const string NetArchiveKey = @"SOFTWARE\LANDALIA Roboter GmbH\Cross3\Manager\Archive\Path\Net";
         private IKRCModel krcModel;
         private IRobot robot;
         private OperationModes currentModeOp = OperationModes.Unknown;

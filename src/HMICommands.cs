@@ -207,7 +207,7 @@ namespace BelneVel.HMI
 		/// </summary>
 		private static string NetArchiveFolder()
 		{
-			using (Microsoft.Win32.RegistryKey net = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LANDALIA Roboter GmbH\Cross3\Manager\Archive\Path\Net"))
+			using (Microsoft.Win32.RegistryKey net = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(CommandStateManager.NetArchiveKey))
 			{
 				return net.GetValue("").ToString();
 			}
